@@ -194,12 +194,12 @@ namespace PhoneBook
             StreamWriter sw = new StreamWriter(new BufferedStream(fs), System.Text.Encoding.UTF8);
             for (int i = 0; i < table.Columns.Count; i++)
             {
-                // Every field is followed by ",\t". The Substring below removes only the final
-                // tab. Example: columns A and B give "A,\tB,\t", which becomes "A,\tB," plus a
+                // Every field is followed by ",\t". The Substring below removes the final
+                // separator. Example: columns A and B give "A,\tB,\t", which becomes "A,\tB" plus a
                 // newline.
                 title += table.Columns[i].ColumnName + ",\t";
             }
-            title = title.Substring(0, title.Length - 1) + "\n";
+            title = title.Substring(0, title.Length - 2) + "\n";
             sw.Write(title);
             foreach (DataRow row in table.Rows)
             {
@@ -210,7 +210,7 @@ namespace PhoneBook
                     // will shift the fields of that line.
                     line += row[i].ToString().Trim() + ",\t";
                 }
-                line = line.Substring(0, line.Length - 1) + "\n";
+                line = line.Substring(0, line.Length - 2) + "\n";
                 sw.Write(line);
             }
             sw.Close();
@@ -420,11 +420,8 @@ namespace PhoneBook
             saveDialog.DefaultExt = "xlsx";
             saveDialog.Filter = "Excel文件|*.xlsx";
             saveDialog.FileName = fileName;
-            saveDialog.ShowDialog();
+            if (saveDialog.ShowDialog() != DialogResult.OK) return; //被点了取消
             saveFileName = saveDialog.FileName;
-            // If the dialog is cancelled, FileName keeps the suggested name, which has no drive
-            // colon. A chosen path always contains one, so this test detects cancellation.
-            if (saveFileName.IndexOf(":") < 0) return; //被点了取消
             Excel.Application xlApp = new Excel.Application();
             if (xlApp == null)
             {
@@ -453,8 +450,12 @@ namespace PhoneBook
             {
                 for (int j = 0; j < myDGV.ColumnCount; j++)
                 {
-                    // Cell values are copied for every column here, hidden ones included.
-                    objData[i, j] = myDGV.Rows[i].Cells[j].Value;
+                    // Hidden columns are left null, so their cells stay empty under the blank
+                    // headers.
+                    if (myDGV.Columns[j].Visible == true)
+                    {
+                        objData[i, j] = myDGV.Rows[i].Cells[j].Value;
+                    }
                 }
 
                 //当myDGV.Rows.Count值很大时，软件容易当掉，可在for循环中加上Application.DoEvents()，使软件不卡死  
@@ -582,7 +583,7 @@ namespace PhoneBook
                 // columns are included here.
                 title += myDGV.Columns[i].HeaderText + ",\t";
             }
-            title = title.Substring(0, title.Length - 1) + "\n";
+            title = title.Substring(0, title.Length - 2) + "\n";
             sw.Write(title);
             for (int i = 0; i < myDGV.Rows.Count; i++)
             {
@@ -592,7 +593,7 @@ namespace PhoneBook
                     // Concatenating a null cell value yields an empty field.
                     line += myDGV.Rows[i].Cells[j].Value + ",\t";
                 }
-                line = line.Substring(0, line.Length - 1) + "\n";
+                line = line.Substring(0, line.Length - 2) + "\n";
                 sw.Write(line);
             }
             sw.Close();
