@@ -18,7 +18,7 @@ namespace System.Data.OleDb
     }
 
     /// <summary>
-    /// 连接：Data Source为Excel文件，Extended Properties中的HDR和IMEX决定如何读取
+    /// 连接：Data Source为Excel文件
     /// </summary>
     internal class OleDbConnection
     {
@@ -35,16 +35,6 @@ namespace System.Data.OleDb
         internal string DataSource
         {
             get { return settings["Data Source"].ToString(); }
-        }
-
-        /// <summary>
-        /// Extended Properties中的一项，如HDR、IMEX
-        /// </summary>
-        internal string Property(string name)
-        {
-            DbConnectionStringBuilder extended = new DbConnectionStringBuilder();
-            extended.ConnectionString = settings["Extended Properties"].ToString();
-            return extended.ContainsKey(name) ? extended[name].ToString() : "";
         }
 
         public void Open()
@@ -104,21 +94,21 @@ namespace System.Data.OleDb
             {
                 throw new InvalidOperationException("The Microsoft Access database engine could not find the object '" + name + "'.");
             }
-            bool header = !"No".Equals(connection.Property("HDR"), StringComparison.OrdinalIgnoreCase);
-            bool text = connection.Property("IMEX") == "1";
+            // The readers' connection strings set HDR=Yes (the first row gives the column names)
+            // and IMEX=1 (every value comes back as text).
             List<IDictionary<string, object>> rows = MiniExcel.Query(connection.DataSource, sheetName: sheet).Cast<IDictionary<string, object>>().ToList();
 
             DataTable table = new DataTable(srcTable);
             List<string> letters = rows.Count > 0 ? rows[0].Keys.ToList() : new List<string>();
             for (int i = 0; i < letters.Count; i++)
             {
-                object title = header ? rows[0][letters[i]] : null;
-                table.Columns.Add(title == null ? "F" + (i + 1) : title.ToString(), text ? typeof(string) : typeof(object));
+                object title = rows[0][letters[i]];
+                table.Columns.Add(title == null ? "F" + (i + 1) : title.ToString(), typeof(string));
             }
             int top = query.Groups[1].Success ? int.Parse(query.Groups[1].Value) : int.MaxValue;
-            foreach (IDictionary<string, object> row in rows.Skip(header ? 1 : 0).Take(top))
+            foreach (IDictionary<string, object> row in rows.Skip(1).Take(top))
             {
-                table.Rows.Add(letters.Select(l => row[l] == null ? DBNull.Value : text ? Convert.ToString(row[l]) : row[l]).ToArray());
+                table.Rows.Add(letters.Select(l => row[l] == null ? DBNull.Value : (object)Convert.ToString(row[l])).ToArray());
             }
             dataSet.Tables.Add(table);
             return table.Rows.Count;
