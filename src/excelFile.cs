@@ -206,11 +206,11 @@ namespace PhoneBook
                 string line = "";
                 for (int i = 0; i < table.Columns.Count; i++)
                 {
-                    // Values are written without quoting. A value containing a comma or newline
-                    // will shift the fields of that line.
-                    line += row[i].ToString().Trim() + ",\t";
+                    // Each value after the first starts with a tab, as in the header. A value with a
+                    // comma, quote or line break is quoted together with that tab.
+                    line += CsvField((i == 0 ? "" : "\t") + row[i].ToString().Trim()) + ",";
                 }
-                line = line.Substring(0, line.Length - 2) + "\n";
+                line = line.Substring(0, line.Length - 1) + "\n";
                 sw.Write(line);
             }
             sw.Close();
@@ -240,7 +240,7 @@ namespace PhoneBook
                 for (int i = 0; i < list.Count; i++)
                 {
                     string strData = "";
-                    strData += list[i].ToString() + "\n";
+                    strData += CsvField(list[i]) + "\n";
                     objStreamWriter.Write(strData);
                 }
                 objStreamWriter.Close();
@@ -268,7 +268,7 @@ namespace PhoneBook
                 {
                     string strData = "";
                     // Lines end with "\r\n" here, while the CSV writers use "\n".
-                    strData += list[i].ToString() + "\r\n";
+                    strData += list[i] + "\r\n";
                     objStreamWriter.Write(strData);
                 }
                 objStreamWriter.Close();
@@ -287,6 +287,7 @@ namespace PhoneBook
         /// <param name="strFileName">保存位置</param> 
         public static void DataTableToExcel(DataTable tmpDataTable, string strFileName, string strSheetName)
         {
+            Excel.Application excelApp = null;
             try
             {
                 // A null table returns without writing anything, so no CSV fallback is produced
@@ -299,7 +300,7 @@ namespace PhoneBook
                 int colIndex = 0;
 
                 //新建Excel实例
-                Excel.Application excelApp = new Excel.Application();
+                excelApp = new Excel.Application();
                 excelApp.DefaultFilePath = "";
                 excelApp.DisplayAlerts = true;
                 excelApp.SheetsInNewWorkbook = 1;
@@ -351,6 +352,8 @@ namespace PhoneBook
                 // is unchanged, so the CSV is written to the same path.
                 DataTableToCsv(tmpDataTable, strFileName.Replace(".xlsx", ".csv"));
                 LogClass.WriteErrorFile("DataTableToExcel失败，错误信息：" + e.Message);
+                if (excelApp != null)
+                    excelApp.Quit();
             }
         }
 
@@ -362,6 +365,7 @@ namespace PhoneBook
         /// <param name="strFileName">保存位置</param> 
 		public static void ArrayListToExcel(ArrayList list, string columnName, string strFileName)
         {
+            Excel.Application excelApp = null;
             try
             {
                 // A null list returns without writing a file.
@@ -370,7 +374,7 @@ namespace PhoneBook
                 int rowNum = list.Count;
                 int rowIndex = 1;
                 //新建Excel实例
-                Excel.Application excelApp = new Excel.Application();
+                excelApp = new Excel.Application();
                 excelApp.DefaultFilePath = "";
                 excelApp.DisplayAlerts = true;
                 excelApp.SheetsInNewWorkbook = 1;
@@ -407,6 +411,8 @@ namespace PhoneBook
             {
                 // Failures are only logged. This method has no CSV fallback.
                 LogClass.WriteErrorFile("ArrayListToExcel失败，错误信息：" + ex.Message);
+                if (excelApp != null)
+                    excelApp.Quit();
             }
         }
 
@@ -478,9 +484,9 @@ namespace PhoneBook
                 }
                 catch (Exception ex)
                 {
-                    // A save failure is shown to the user, but the success message below is still
-                    // displayed afterwards.
+                    // A save failure is shown to the user, and the success message below is skipped.
                     System.Windows.Forms.MessageBox.Show("导出文件时出错,文件可能正被打开！\n" + ex.Message);
+                    saveFileName = "";
                 }
             }
 
@@ -488,6 +494,7 @@ namespace PhoneBook
             // Quit runs on both paths so the Excel process does not stay open after the dialog.
             xlApp.Quit();
             GC.Collect();//强行销毁
+            if (saveFileName == "") return; //导出失败
             System.Windows.Forms.MessageBox.Show("数据已导出至： " + saveFileName + "", "信息提示", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
 
 
@@ -501,9 +508,10 @@ namespace PhoneBook
         /// <param name="strSheetName"></param>
         public static void DataGridViewToExcel(DataGridView myDGV, string strFileName, string strSheetName)
         {
+            Excel.Application xlApp = null;
             try
             {
-                Excel.Application xlApp = new Excel.Application();
+                xlApp = new Excel.Application();
                 if (xlApp == null)
                 {
                     System.Windows.Forms.MessageBox.Show("无法创建Excel对象，可能您的机子未安装Excel");
@@ -564,6 +572,8 @@ namespace PhoneBook
                 // DataTableToExcel.
                 DataGridViewToCsv(myDGV, strFileName.Replace(".xlsx", ".csv"));
                 LogClass.WriteErrorFile("DataTableToExcel失败，错误信息：" + e.Message);
+                if (xlApp != null)
+                    xlApp.Quit();
             }
         }
 
@@ -590,14 +600,27 @@ namespace PhoneBook
                 string line = "";
                 for (int j = 0; j < myDGV.ColumnCount; j++)
                 {
-                    // Concatenating a null cell value yields an empty field.
-                    line += myDGV.Rows[i].Cells[j].Value + ",\t";
+                    // Concatenating a null cell value yields an empty field. Quoting is as in
+                    // DataTableToCsv.
+                    line += CsvField((j == 0 ? "" : "\t") + myDGV.Rows[i].Cells[j].Value) + ",";
                 }
-                line = line.Substring(0, line.Length - 2) + "\n";
+                line = line.Substring(0, line.Length - 1) + "\n";
                 sw.Write(line);
             }
             sw.Close();
             fs.Close();
+        }
+
+        /// <summary>
+        /// Csv字段：含逗号、引号或换行时加引号，引号写两遍；null为空字段
+        /// </summary>
+        /// <param name="value"></param>
+        private static string CsvField(object value)
+        {
+            string field = Convert.ToString(value);
+            if (field.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) < 0)
+                return field;
+            return "\"" + field.Replace("\"", "\"\"") + "\"";
         }
     }
 }

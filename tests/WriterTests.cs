@@ -113,9 +113,9 @@ namespace PhoneBook.Tests
         public void ArrayListToCsvWritesHeaderThenOneLineAnItem()
         {
             string file = Path.Combine(folder, "phones.csv");
-            ExcelFile.ArrayListToCsv(new ArrayList { "013800138000", 5 }, "Phone", file);
+            ExcelFile.ArrayListToCsv(new ArrayList { "013800138000", 5, "Wang, Wu" }, "Phone", file);
 
-            Assert.Equal("Phone\n013800138000\n5\n", File.ReadAllText(file));
+            Assert.Equal("Phone\n013800138000\n5\n\"Wang, Wu\"\n", File.ReadAllText(file));
         }
 
         [Fact]
@@ -131,20 +131,24 @@ namespace PhoneBook.Tests
         public void DataTableToCsvWritesOneFieldAColumn()
         {
             string file = Path.Combine(folder, "contacts.csv");
-            ExcelFile.DataTableToCsv(Contacts(), file);
+            DataTable table = Contacts();
+            table.Rows.Add("Wang, Wu", "010,\"12\"\n34");
+            ExcelFile.DataTableToCsv(table, file);
 
             byte[] bytes = File.ReadAllBytes(file);
             Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF }, bytes.Take(3).ToArray());
-            Assert.Equal("Name,\tPhone\nZhang San,\t013800138000\nLi Si,\t13900139000\n", Encoding.UTF8.GetString(bytes, 3, bytes.Length - 3));
+            Assert.Equal("Name,\tPhone\nZhang San,\t013800138000\nLi Si,\t13900139000\n\"Wang, Wu\",\"\t010,\"\"12\"\"\n34\"\n", Encoding.UTF8.GetString(bytes, 3, bytes.Length - 3));
         }
 
         [Fact]
         public void DataGridViewToCsvIncludesHiddenColumnsAndEmptyFields()
         {
             string file = Path.Combine(folder, "grid.csv");
-            ExcelFile.DataGridViewToCsv(Grid(), file);
+            DataGridView grid = Grid();
+            grid.Rows.Add("Wang, Wu", 9, "010\n34");
+            ExcelFile.DataGridViewToCsv(grid, file);
 
-            Assert.Equal("Name,\tId,\tPhone\nZhang San,\t7,\t013800138000\nLi Si,\t8,\t\n", File.ReadAllText(file));
+            Assert.Equal("Name,\tId,\tPhone\nZhang San,\t7,\t013800138000\nLi Si,\t8,\t\n\"Wang, Wu\",\t9,\"\t010\n34\"\n", File.ReadAllText(file));
         }
     }
 }
